@@ -981,9 +981,8 @@ namespace csdialup
 
 				String[] subEntriesTmp=mySplit(strbufSubEntries.ToString(), DELIM);
 				// Subentries are rebuilt only when the field count is a positive multiple of
-				// three. Otherwise csep.subEntries keeps its default. Only the phone field maps
-				// NULL_STRING back to null, so device name and type may come back as the
-				// placeholder text.
+				// three. Otherwise csep.subEntries keeps its default. NULL_STRING maps back to
+				// null in every field.
 				if(subEntriesTmp!=null && subEntriesTmp.Length/3>0 && subEntriesTmp.Length%3==0)
 				{
 					int len=subEntriesTmp.Length/3;
@@ -991,8 +990,8 @@ namespace csdialup
 					for(int iTmp=0;iTmp<len;iTmp++)
 					{
 						csep.subEntries[iTmp]=new CSSubEntryProperties();
-						csep.subEntries[iTmp].deviceName=subEntriesTmp[iTmp*3];
-						csep.subEntries[iTmp].deviceType=subEntriesTmp[iTmp*3+1];
+						csep.subEntries[iTmp].deviceName=subEntriesTmp[iTmp*3].CompareTo(NULL_STRING)==0?null:subEntriesTmp[iTmp*3];
+						csep.subEntries[iTmp].deviceType=subEntriesTmp[iTmp*3+1].CompareTo(NULL_STRING)==0?null:subEntriesTmp[iTmp*3+1];
 						csep.subEntries[iTmp].localPhoneNumber=subEntriesTmp[iTmp*3+2].CompareTo(NULL_STRING)==0?null:subEntriesTmp[iTmp*3+2];
 					}
 				}
