@@ -677,7 +677,7 @@ static int dial(const char *entry, uint32_t *hRasConn, uint64_t *rasDialParams, 
 		snprintf(l->client_ip, sizeof l->client_ip, "127.0.0.%u", l->h + 1);
 	free_book(&b);
 	*hRasConn = l->h;
-	/* The dial's parameters stay with the link, so its handle names them. */
+	/* The link keeps what the dial's user and password decided (its error), so its handle names them. */
 	*rasDialParams = l->h;
 	return 0;
 }
@@ -807,22 +807,25 @@ uint32_t getConnectionDurationNative(const char *entry)
 	return l ? (uint32_t)(now_ms() - l->start - N_STATES * STEP_MS) : NO_VALUE;
 }
 
-uint32_t getConnectionBytesTransmittedNative(const char *entry)
+/* Bytes sent (or received) over the loopback since the entry's link connected. */
+static uint32_t link_bytes(const char *entry, int sent)
 {
-	BEGIN;
 	unsigned long long tx, rx;
 	Link *l = connected(entry);
 	loopback(&tx, &rx);
-	return l ? (uint32_t)(tx - l->tx0) : NO_VALUE;
+	return l ? (uint32_t)(sent ? tx - l->tx0 : rx - l->rx0) : NO_VALUE;
+}
+
+uint32_t getConnectionBytesTransmittedNative(const char *entry)
+{
+	BEGIN;
+	return link_bytes(entry, 1);
 }
 
 uint32_t getConnectionBytesReceivedNative(const char *entry)
 {
 	BEGIN;
-	unsigned long long tx, rx;
-	Link *l = connected(entry);
-	loopback(&tx, &rx);
-	return l ? (uint32_t)(rx - l->rx0) : NO_VALUE;
+	return link_bytes(entry, 0);
 }
 
 uint32_t getConnectionSpeedNative(const char *entry)
