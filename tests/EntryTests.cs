@@ -216,11 +216,15 @@ namespace csdialup.Tests
 		[Fact]
 		public void TheEditEntryDialogChangesThePhoneNumberOrKeepsItOnAnEmptyAnswer()
 		{
-			csdial.createModemEntry("Home", MODEM, null, null, "555-0100");
-			runChild("edit Home", "\n");
-			Assert.Equal("555-0100", csdial.getEntryProperties("Home").getLocalPhoneNumber());
-			runChild("edit Home", "555-0199\n");
-			Assert.Equal("555-0199", csdial.getEntryProperties("Home").getLocalPhoneNumber());
+			CSEntryProperties stored=vpnProperties();
+			csdial.createEntry("Work VPN", stored, "pre-shared");
+			runChild("edit \"Work VPN\"", "\n");
+			assertSame(stored, csdial.getEntryProperties("Work VPN"));
+			runChild("edit \"Work VPN\"", "vpn2.example.org\n");
+			stored.setLocalPhoneNumber("vpn2.example.org");
+			CSEntryProperties read=csdial.getEntryProperties("Work VPN");
+			assertSame(stored, read);
+			Assert.Equal(3, read.getSubEntries().Length);
 		}
 	}
 }
