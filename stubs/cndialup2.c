@@ -214,6 +214,18 @@ static Entry *find(Book *b, const char *name)
 	return NULL;
 }
 
+/* Loads the phonebook and finds the entry: 0, else ERR_PHONEBOOK or ERR_NO_ENTRY with nothing loaded. */
+static int load_entry(Book *b, const char *name, Entry **e)
+{
+	if (!load(b))
+		return ERR_PHONEBOOK;
+	*e = find(b, name);
+	if (*e)
+		return 0;
+	free_book(b);
+	return ERR_NO_ENTRY;
+}
+
 /* The entry, added or with its fields cleared but for the saved user, password and key. */
 static Entry *fresh(Book *b, const char *name)
 {
@@ -409,15 +421,12 @@ int getEntryPropertiesNative(const char *entry, char *areaCode, char *deviceName
 		customEncryption, requirePAP, requireCHAP, requireMsCHAP2, usePresharedKey};
 	uint32_t *numbers[4] = {countryID, encryptionType, vpnStrategy, idleTimeout};
 	uint8_t *addresses[3][4] = {{ipa, ipb, ipc, ipd}, {dna, dnb, dnc, dnd}, {dnAlta, dnAltb, dnAltc, dnAltd}};
+	Entry *e;
 	if (expired())
 		return TRIAL_ERR;
-	if (!load(&b))
-		return ERR_PHONEBOOK;
-	Entry *e = find(&b, entry);
-	if (!e) {
-		free_book(&b);
-		return ERR_NO_ENTRY;
-	}
+	int ret = load_entry(&b, entry, &e);
+	if (ret)
+		return ret;
 	put(areaCode, TEXT_SIZE, get(e, "areaCode"));
 	put(deviceName, TEXT_SIZE, get(e, "deviceName"));
 	put(deviceType, TEXT_SIZE, get(e, "deviceType"));
@@ -437,12 +446,12 @@ int renameEntryNative(const char *oldEntry, const char *newEntry)
 {
 	BEGIN;
 	Book b;
+	Entry *e;
 	if (expired())
 		return TRIAL_ERR;
-	if (!load(&b))
+	if (load_entry(&b, oldEntry, &e))
 		return 0;
-	Entry *e = find(&b, oldEntry);
-	if (!e || find(&b, newEntry)) {
+	if (find(&b, newEntry)) {
 		free_book(&b);
 		return 0;
 	}
@@ -455,15 +464,11 @@ int deleteEntryNative(const char *entry)
 {
 	BEGIN;
 	Book b;
+	Entry *e;
 	if (expired())
 		return TRIAL_ERR;
-	if (!load(&b))
+	if (load_entry(&b, entry, &e))
 		return 0;
-	Entry *e = find(&b, entry);
-	if (!e) {
-		free_book(&b);
-		return 0;
-	}
 	free_entry(e);
 	memmove(e, e + 1, (b.e + b.n - (e + 1)) * sizeof(Entry));
 	b.n--;
@@ -520,25 +525,16 @@ int showEditEntryDialogNative(const char *entry)
 		BEGIN;
 		if (expired())
 			return TRIAL_ERR;
-		if (!load(&b))
+		if (load_entry(&b, entry, &e))
 			return 0;
-		e = find(&b, entry);
-		if (e)
-			snprintf(prompt, sizeof prompt, "Entry %s. Phone number [%s]: ", entry, get(e, "localPhoneNumber"));
+		snprintf(prompt, sizeof prompt, "Entry %s. Phone number [%s]: ", entry, get(e, "localPhoneNumber"));
 		free_book(&b);
-		if (!e)
-			return 0;
 	}
 	if (!ask(prompt, phone, sizeof phone))
 		return 0;
 	BEGIN;
-	if (!load(&b))
+	if (load_entry(&b, entry, &e))
 		return 0;
-	e = find(&b, entry);
-	if (!e) {
-		free_book(&b);
-		return 0;
-	}
 	if (*phone)
 		set(e, "localPhoneNumber", phone);
 	return save(&b);
@@ -640,15 +636,12 @@ static int dial(const char *entry, uint32_t *hRasConn, uint64_t *rasDialParams, 
 	Book b;
 	Link *l = NULL;
 	Device d[MAX_DEVICES];
+	Entry *e;
 	if (expired())
 		return TRIAL_ERR;
-	if (!load(&b))
-		return ERR_PHONEBOOK;
-	Entry *e = find(&b, entry);
-	if (!e) {
-		free_book(&b);
-		return ERR_NO_ENTRY;
-	}
+	int ret = load_entry(&b, entry, &e);
+	if (ret)
+		return ret;
 	for (int i = 0; i < MAX_LINKS && !l; i++)
 		if (!links[i].used || (!links[i].registered && link_state(&links[i]) == ENDED))
 			l = &links[i];
