@@ -131,11 +131,11 @@ namespace csdialup
 			osInfo=Environment.OSVersion;			
 
 			// && binds tighter than ||, so this reads as (Win32Windows with minor 0, 10 or 90) OR
-			// (Win32NT with minor 4). Any other platform or version, including every later NT,
+			// (Win32NT with major 4, i.e. NT 4.0). Any other platform or version, including every later NT,
 			// loads cndialup2.dll.
 			if( osInfo.Platform==PlatformID.Win32Windows &&
  				(osInfo.Version.Minor==0 || osInfo.Version.Minor==10 || osInfo.Version.Minor==90) ||
-				osInfo.Platform==PlatformID.Win32NT && osInfo.Version.Minor==4)
+				osInfo.Platform==PlatformID.Win32NT && osInfo.Version.Major==4)
 			{
 				// elder windows
 
