@@ -505,13 +505,13 @@ namespace csdialup
             try
             {
                 StringBuilder strBuf = new StringBuilder(BUF_SIZE);
-                int major;
+                int ret;
                 if (osInfo.Platform == PlatformID.Win32NT)
-                    major = getEntriesNative(strBuf, BUF_SIZE, osInfo.Version.Major);
+                    ret = getEntriesNative(strBuf, BUF_SIZE, osInfo.Version.Major);
                 else
-                    major = getEntriesNative(strBuf, BUF_SIZE, -1);
+                    ret = getEntriesNative(strBuf, BUF_SIZE, -1);
                 
-                if (major == 0)
+                if (ret == 0)
                 {
                     return null;
                 }
@@ -587,9 +587,9 @@ namespace csdialup
 				try
 				{
 					StringBuilder strBuf=new StringBuilder(BUF_SIZE);
-					int major=getActiveConnsNative(strBuf, BUF_SIZE);
+					int ret=getActiveConnsNative(strBuf, BUF_SIZE);
 					
-					if (major==0)
+					if (ret==0)
 						return null;
 					
 					String[] names=mySplit(strBuf.ToString(), DELIM);
