@@ -446,7 +446,6 @@ namespace csdialup
             }
 
             ArrayList arl = new ArrayList();
-            String strTmp;
             int endOfToken;
             int endOfDelim;
             while (true)
@@ -456,15 +455,13 @@ namespace csdialup
                 endOfToken = str.IndexOf(delim);
                 if (str != null && str.Length > 0 && str.IndexOf(delim) >= 0)
                 {
-                    strTmp = str.Substring(0, endOfToken);
-                    arl.Add(strTmp);
+                    arl.Add(str.Substring(0, endOfToken));
                     endOfDelim = endOfToken + delim.Length;
                     str = str.Substring(endOfDelim, str.Length - endOfDelim);
                 }
                 else if (str != null && str.Length > 0)
                 {
-                    strTmp = str;
-                    arl.Add(strTmp);
+                    arl.Add(str);
                     break;
                 }
                 else
@@ -487,8 +484,7 @@ namespace csdialup
             IEnumerator myEnumerator = arl.GetEnumerator();
             while (myEnumerator.MoveNext())
             {
-                strTmp = (String)myEnumerator.Current;
-                arrT[iTmp++] = strTmp;
+                arrT[iTmp++] = (String)myEnumerator.Current;
 
             }
 
@@ -520,8 +516,7 @@ namespace csdialup
 
 				if (str==null || str.Length==0)
 				{
-					String[] entries0=new String[0];
-					return entries0;
+					return new String[0];
 				}
 
                 String[] entries = mySplit(str, DELIM);
