@@ -478,17 +478,17 @@ namespace csdialup
                 return null;
             }
 
-            String[] arrT = new String[arl.Count];
+            String[] tokens = new String[arl.Count];
 
             int iTmp = 0;
             IEnumerator myEnumerator = arl.GetEnumerator();
             while (myEnumerator.MoveNext())
             {
-                arrT[iTmp++] = (String)myEnumerator.Current;
+                tokens[iTmp++] = (String)myEnumerator.Current;
 
             }
 
-            return arrT;
+            return tokens;
         }
 
         /// <summary>
