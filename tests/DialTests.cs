@@ -93,7 +93,7 @@ namespace csdialup.Tests
 		{
 			Environment.SetEnvironmentVariable("CNDIALUP_DEVICES", "vpn,"+VPN+",10000000");
 			Assert.False(dialer.dialAsync("Home"));
-			Assert.Equal(new String[] { "Home 0 0", "Home 1 0", "Home "+CSDial.Ras_ConnectDevice+" 608" }, reported());
+			Assert.Equal(new String[] { "Home "+CSDial.Ras_OpenPort+" 0", "Home "+CSDial.Ras_PortOpened+" 0", "Home "+CSDial.Ras_ConnectDevice+" 608" }, reported());
 			String text=CSDial.getErrorMessage(608);
 			Assert.NotEqual("", text);
 			Assert.NotEqual(text, CSDial.getErrorMessage(691));
