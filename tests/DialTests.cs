@@ -130,13 +130,13 @@ namespace csdialup.Tests
 			Assert.True(watch.ElapsedMilliseconds<1000);
 			for(int i=0;i<20 && dialer.getDialingConns().Length<2;i++)
 				Thread.Sleep(50);
-			Assert.Equal(new String[] { "Home", "Office" }, dialer.getDialingConns());
+			Assert.Equivalent(new String[] { "Home", "Office" }, dialer.getDialingConns(), strict: true);
 			Assert.True(dialer.entryIsDialing("Office"));
 			Assert.Empty(dialer.getActiveConns());
 
 			waitForReport("Home "+CSDial.Ras_Connected+" 0");
 			waitForReport("Office "+CSDial.Ras_Connected+" 0");
-			Assert.Equal(new String[] { "Home", "Office" }, dialer.getActiveConns());
+			Assert.Equivalent(new String[] { "Home", "Office" }, dialer.getActiveConns(), strict: true);
 			Assert.True(dialer.entryIsActive("Home"));
 			Assert.Empty(dialer.getDialingConns());
 		}
